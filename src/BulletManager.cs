@@ -37,9 +37,7 @@ public class BulletManager {
         }
 
         GameObject newBullet = MonoBehaviour.Instantiate(bulletPrefab);
-        // Names start at Count+1, so a grown bullet's number can skip past the numbers given at
-        // pooling.
-        newBullet.name = "Bullet" + (bulletPool.Count + 1);
+        newBullet.name = "Bullet" + bulletPool.Count;
         Bullet bullet = newBullet.GetComponent<Bullet>();
         bulletPool.Add(bullet);
         RegisterBullet(bullet);
@@ -62,9 +60,9 @@ public class BulletManager {
     }
 
 	public static void FixedUpdate(float fixedDelta) {
-        // The list is walked by index, so a bullet removing itself during its own update makes the
-        // next bullet wait one step.
-        for(int i = 0; i < bullets.Count; i++) {
+        // The list is walked backwards, so a bullet removing itself during its own update makes no
+        // other bullet miss its step.
+        for(int i = bullets.Count - 1; i >= 0; i--) {
             if(bullets[i])
                 bullets[i].BulletUpdate(fixedDelta);
         }

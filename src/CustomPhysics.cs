@@ -8,6 +8,10 @@ public class CustomPhysics : MonoBehaviour {
     private Vector3 velocity = Vector3.zero;
     private Vector3 angularVelocity = Vector3.zero;
 
+    private void Awake() {
+        rigidbody = GetComponentInChildren<Rigidbody>();
+    }
+
     /// <summary>
     /// Accumulates a linear impulse plus a torque around the centre of mass given by cross(r, F).
     /// </summary>

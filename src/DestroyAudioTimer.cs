@@ -32,6 +32,7 @@ public class DestroyAudioTimer : MonoBehaviour {
         _audioSource.outputAudioMixerGroup = GameManager.Instance.Audio.TimedEffectsAudioMixer;
         if(ignoreTimeScale) {
             float pitch = UnityEngine.Random.Range(0.9f, 1.0f);
+            _audioSource.pitch = pitch;
         } else {
             _audioSource.pitch = 1.0f;
         }

@@ -217,6 +217,7 @@ public class EnemyBase : EntityBase {
             colliders[i].gameObject.layer = 9;
         }
         base.Death();
+        StartCoroutine(Despawn());
     }
 
     IEnumerator Despawn() {

@@ -28,18 +28,25 @@ public class EnemySpawner : MonoBehaviour {
             // In kill-based mode, spawning waits for each enemy kill instead of happening at
             // start.
             GameManager.OnEnemyKilled += CheckTotalKills;
-        } else {
+        } else if(!triggerFromRange) {
+            SpawnEnemy();
+        }
+    }
+
+    private void Update() {
+        // In range mode, the one spawn waits for the player to come within triggerRange.
+        if(triggerFromRange && !spawnAfterKills && !hasSpawned && Vector3.Distance(player.position, transform.position) <= triggerRange) {
             SpawnEnemy();
         }
     }
 
 	private void CheckTotalKills() {
-        // Only one event is checked per kill, so one kill can release at most one enemy even when
-        // several thresholds are met.
-        if(enemiesSpawned < spawnEvents.Length && GameManager.Instance.TotalKills() >= spawnEvents[enemiesSpawned].KillsToSpawn) {
+        // Every event whose threshold the kills have reached is released, in order.
+        while(enemiesSpawned < spawnEvents.Length && GameManager.Instance.TotalKills() >= spawnEvents[enemiesSpawned].KillsToSpawn) {
             Debug.Log("spawned: " + enemiesSpawned + "|" + spawnEvents[enemiesSpawned].KillsToSpawn);
             SpawnEnemy();
-        } else if(enemiesSpawned >= spawnEvents.Length) {
+        }
+        if(enemiesSpawned >= spawnEvents.Length) {
             Debug.Log("Unregistering OnEnemyKilled", transform);
             GameManager.OnEnemyKilled -= CheckTotalKills;
             this.enabled = false;

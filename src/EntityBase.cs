@@ -12,6 +12,7 @@ public class EntityBase : MonoBehaviour {
         // Health is reset from BaseHealth here, so a pooled object comes back at full health.
         Health = BaseHealth;
         Initialized = true;
+        Dead = false;
     }
 
     public virtual void Hit(float damage, float impact, Transform partHit, bool playerOwned = false) {

@@ -137,10 +137,10 @@ public class Pistol : WeaponBase
 		}
 		else if (CurrentCapacity <= 0)
 		{
-			GameObject audioGo = PoolingSystem.Instance.InstantiateAPS("TimedAudioSource");
-			audioGo.transform.position = transform.position;
-			DestroyAudioTimer timer = audioGo.GetComponent<DestroyAudioTimer>();
-			timer.StartTimer(EmptyAudio, false);
+			GameObject emptyAudioGo = PoolingSystem.Instance.InstantiateAPS("TimedAudioSource");
+			emptyAudioGo.transform.position = transform.position;
+			DestroyAudioTimer emptyTimer = emptyAudioGo.GetComponent<DestroyAudioTimer>();
+			emptyTimer.StartTimer(EmptyAudio, false);
 
 			TriggerHaptic(TimeManager.FixedDelta * 2f);
 
