@@ -6,6 +6,8 @@ using Xunit;
 public class WeaponTests : SceneTest {
     [Fact]
     public void PlayersShotSpendsARoundWithItsBulletFlashSoundPulseAndTime() {
+        InputDevice hand = InputDevices.GetDeviceAtXRNode(XRNode.RightHand);
+        hand.LastDuration = 0;
         Engine.Run(2);
         pistol.StartFiring();
         Engine.Run(0.25f);
@@ -13,7 +15,7 @@ public class WeaponTests : SceneTest {
         Assert.True(Bullets[0].gameObject.activeSelf);
         Assert.True(Pooled("MuzzleFlash").activeSelf);
         Assert.Same(pistol.FiringAudio, Pooled("TimedAudioSource").GetComponent<AudioSource>().clip);
-        Assert.Equal(TimeManager.FixedDelta * 4, InputDevices.GetDeviceAtXRNode(XRNode.RightHand).LastDuration);
+        Assert.Equal(TimeManager.FixedDelta * 4, hand.LastDuration);
         Assert.True(TimeManager.TimeScale > 0.2f);
     }
 
