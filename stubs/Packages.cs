@@ -62,12 +62,11 @@ namespace UnityEngine.EventSystems {
 namespace UnityEngine.XR {
     public enum XRNode { LeftHand, RightHand }
 
-    // A hand controller: it keeps the last haptic impulse it was sent.
+    // A hand controller: it keeps the length of the last haptic impulse it was sent.
     public class InputDevice {
-        public float LastAmplitude, LastDuration;
+        public float LastDuration;
 
         public bool SendHapticImpulse(uint channel, float amplitude, float duration) {
-            LastAmplitude = amplitude;
             LastDuration = duration;
             return true;
         }
