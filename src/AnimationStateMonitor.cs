@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Tells which tagged state its animator is in: Attack, Fall, Shoot or Empty.
-/// </summary>
 public class AnimationStateMonitor : StateMachineBehaviour {
     public bool Attacking, Falling, Firing, Empty;
 

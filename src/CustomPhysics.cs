@@ -17,6 +17,6 @@ public class CustomPhysics : MonoBehaviour {
     /// </summary>
     public void AddForceAtPosition(Vector3 force, Vector3 point) {
         velocity += force;
-        angularVelocity += Vector3.Cross(point - rigidbody.centerOfMass, force);
+        angularVelocity += Vector3.Cross(point - rigidbody.worldCenterOfMass, force);
     }
 }

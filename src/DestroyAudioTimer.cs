@@ -31,6 +31,7 @@ public class DestroyAudioTimer : MonoBehaviour {
     public void StartTimerStereo(AudioClip clip, bool ignoreTimeScale = false) {
         _audioSource.outputAudioMixerGroup = GameManager.Instance.Audio.TimedEffectsAudioMixer;
         if(ignoreTimeScale) {
+            IgnoreTimeScale();
             float pitch = UnityEngine.Random.Range(0.9f, 1.0f);
             _audioSource.pitch = pitch;
         } else {

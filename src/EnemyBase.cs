@@ -379,6 +379,8 @@ public class EnemyBase : EntityBase {
         // The corners buffer holds 15 points, so longer paths are cut short and the distance comes
         // out low.
         int c = agent.path.GetCornersNonAlloc(corners);
+        if (c == 0)
+            return Mathf.Infinity;
         float distance = Vector3.Distance(transform.position, corners[0]);
         for (int i = 1; i < c; ++i) {
             distance += Vector3.Distance(corners[i - 1], corners[i]);
@@ -410,6 +412,6 @@ public class EnemyBase : EntityBase {
 
     public override void AddForceAtPosition(Vector3 force, Vector3 point) {
         customVelocity += force;
-        customAngularVelocity += Vector3.Cross(point - rigidbody.centerOfMass, force);
+        customAngularVelocity += Vector3.Cross(point - rigidbody.worldCenterOfMass, force);
     }
 }

@@ -40,6 +40,10 @@ public class EnemySpawner : MonoBehaviour {
         }
     }
 
+    private void OnDestroy() {
+        GameManager.OnEnemyKilled -= CheckTotalKills;
+    }
+
 	private void CheckTotalKills() {
         // Every event whose threshold the kills have reached is released, in order.
         while(enemiesSpawned < spawnEvents.Length && GameManager.Instance.TotalKills() >= spawnEvents[enemiesSpawned].KillsToSpawn) {

@@ -34,8 +34,6 @@ public class GameManager : MonoBehaviour {
 
     private void Awake() {
         Instance = this;
-        // The listeners of an earlier scene's spawners go with that scene.
-        OnEnemyKilled = null;
     }
 
     private void Start() {

@@ -130,7 +130,7 @@ public class Pistol : WeaponBase
 
 		// This shot spends the last round, so the empty pose and mesh hider are set before the
 		// decrement.
-		if (CurrentCapacity == 1)
+		if (CurrentCapacity == 1 && !Unlimited && (!PlayerOwned || !GameManager.Instance.Overdrive))
 		{
 			Animator.SetBool("Empty", true);
 			BulletMeshHider.SetActive(true);

@@ -9,7 +9,6 @@ public class Animator : Behaviour {
     public float speed = 1;
     public Avatar avatar;
     public bool applyRootMotion;
-    // The state behaviours of the animator's controller.
     public List<StateMachineBehaviour> Behaviours = new List<StateMachineBehaviour>();
     [NonSerialized] private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 

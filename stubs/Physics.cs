@@ -41,11 +41,12 @@ public class Rigidbody : Component {
     public RigidbodyConstraints constraints;
     public bool isKinematic, useGravity = true;
     public float mass = 1;
+    public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
     public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) {
         if (isKinematic) return;
         velocity += force / mass;
-        angularVelocity += Vector3.Cross(position - (transform.position + transform.rotation * centerOfMass), force);
+        angularVelocity += Vector3.Cross(position - worldCenterOfMass, force);
     }
 }
 

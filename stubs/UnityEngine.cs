@@ -184,7 +184,6 @@ public static class Engine {
     // A prefab stays out of the scene: nothing in it wakes or runs until it is instantiated.
     public static GameObject Prefab(string name) => new GameObject(name) { inScene = false };
 
-    // Sets a serialized field, as loading a scene or a prefab does.
     public static void Set(object target, string field, object value) {
         for (Type type = target.GetType(); type != null; type = type.BaseType) {
             FieldInfo info = type.GetField(field, Members);
@@ -221,7 +220,6 @@ public static class Engine {
         Flush();
     }
 
-    // As loading a new scene: every object is destroyed and time starts again.
     public static void Reset() {
         destroyQueue.AddRange(GameObject.all);
         Flush();
@@ -289,7 +287,10 @@ public static class Engine {
                 go.transform.parent?.children.Remove(go.transform);
                 foreach (Transform t in go.GetComponentsInChildren<Transform>()) {
                     t.gameObject.destroyed = true;
-                    t.gameObject.components.ForEach(component => component.destroyed = true);
+                    foreach (Component component in t.gameObject.components) {
+                        component.destroyed = true;
+                        if (component is MonoBehaviour { awake: true }) Send(component, "OnDestroy");
+                    }
                     GameObject.all.Remove(t.gameObject);
                 }
             } else if (obj is Component component) {

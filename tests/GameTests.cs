@@ -17,11 +17,15 @@ public class GameTests : SceneTest {
     public void KillsReleaseEverySpawnEventTheyHaveReached() {
         EnemyBase first = Spawn(scene.ArmedEnemy, new Vector3(0, 0, 8));
         EnemySpawner.SpawnEvent Unarmed(int kills) => new EnemySpawner.SpawnEvent { EnemyPrefab = scene.UnarmedEnemy, KillsToSpawn = kills };
-        scene.Spawner(new Vector3(2, 0, 6), null, Unarmed(1), Unarmed(1), Unarmed(2));
+        EnemySpawner spawner = scene.Spawner(new Vector3(2, 0, 6), null, Unarmed(1), Unarmed(1), Unarmed(2), Unarmed(3));
         Engine.Frame();
         first.Death();
         Assert.Equal(3, scene.Game.Enemies.Count);
         scene.Game.Enemies[1].Death();
+        Assert.Equal(4, scene.Game.Enemies.Count);
+        Object.Destroy(spawner.gameObject);
+        Engine.Frame();
+        scene.Game.Enemies[2].Death();
         Assert.Equal(4, scene.Game.Enemies.Count);
     }
 

@@ -15,7 +15,6 @@ public abstract class SceneTest {
     protected static GameObject Pooled(string name) =>
         Field<Dictionary<string, List<GameObject>>>(PoolingSystem.Instance, "pools")[name][0];
 
-    // Keeps TimeScale at 1.
     protected void FullSpeed() => Engine.Set(scene.Game.GetComponent<TimeManager>(), "minimumTimeScale", 1f);
 
     protected EnemyBase Spawn(GameObject prefab, Vector3 position) {
