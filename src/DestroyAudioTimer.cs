@@ -16,8 +16,7 @@ public class DestroyAudioTimer : MonoBehaviour {
         _audioSource.outputAudioMixerGroup = GameManager.Instance.Audio.TimedEffectsAudioMixer;
         if(randomPitch) {
             // The range only lowers the pitch, never raises it.
-            float pitch = UnityEngine.Random.Range(0.9f, 1.0f);
-            _audioSource.pitch = pitch;
+            _audioSource.pitch = UnityEngine.Random.Range(0.9f, 1.0f);
         } else {
             _audioSource.pitch = 1.0f;
         }
@@ -32,8 +31,7 @@ public class DestroyAudioTimer : MonoBehaviour {
         _audioSource.outputAudioMixerGroup = GameManager.Instance.Audio.TimedEffectsAudioMixer;
         if(ignoreTimeScale) {
             IgnoreTimeScale();
-            float pitch = UnityEngine.Random.Range(0.9f, 1.0f);
-            _audioSource.pitch = pitch;
+            _audioSource.pitch = UnityEngine.Random.Range(0.9f, 1.0f);
         } else {
             _audioSource.pitch = 1.0f;
         }

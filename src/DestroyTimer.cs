@@ -20,8 +20,6 @@ public class DestroyTimer : MonoBehaviour {
     }
 
     IEnumerator DestroyInTime(float t, bool realTime = false) {
-        float timer = t;
-
         if(realTime) {
             yield return new WaitForSecondsRealtime(t);
         } else {

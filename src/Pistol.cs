@@ -165,7 +165,7 @@ public class Pistol : WeaponBase
 
 		bullet.Initialize();
 
-		GameObject spawnedFlash = PoolingSystem.Instance.InstantiateAPS(MuzzleFlash.name, Muzzle.position, Muzzle.rotation);
+		PoolingSystem.Instance.InstantiateAPS(MuzzleFlash.name, Muzzle.position, Muzzle.rotation);
 
 		Animator.SetTrigger("Shoot");
 
