@@ -73,7 +73,7 @@ public class Bullet : EntityBase {
 
         // The sweep covers exactly this step's travel, so a fast bullet cannot skip a thin
         // collider between steps. A zero move still casts but with no length.
-        if(Physics.SphereCast(_transform.localPosition, 0.03f, _transform.forward, out hit, move, (int)hitLayers, QueryTriggerInteraction.Ignore)) {
+        if(Physics.SphereCast(_transform.localPosition, 0.03f, _transform.forward, out hit, move, hitLayers, QueryTriggerInteraction.Ignore)) {
             bool addDecal = true;
 
             // The entity is searched from the hit object's root, so any child collider of an enemy

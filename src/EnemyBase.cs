@@ -277,7 +277,7 @@ public class EnemyBase : EntityBase {
         if (!GameManager.Instance.Overdrive) {
             // Armed enemies shoot within 10 units of path distance. Unarmed ones punch within 1
             // unit when not attacking or falling.
-            if (actualTargetDistance <= (10) && hasWeapon) {
+            if (actualTargetDistance <= 10 && hasWeapon) {
 
                 if (attackTimer <= 0) {
                     Weapon.StartFiring();
