@@ -91,8 +91,8 @@ public class Bullet : EntityBase {
             }
 
             if (addDecal) {
-                GameObject bullet = PoolingSystem.Instance.InstantiateAPS("BulletHole", hit.point, Quaternion.identity);
-                bullet.transform.up = hit.normal;
+                GameObject bulletHole = PoolingSystem.Instance.InstantiateAPS("BulletHole", hit.point, Quaternion.identity);
+                bulletHole.transform.up = hit.normal;
             }
 
             destroy = true;

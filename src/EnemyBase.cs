@@ -64,7 +64,7 @@ public class EnemyBase : EntityBase {
     public Transform WeaponHolder;
     public Collider FistCollider;
 
-    private float targetDistance = 0;
+    private float forwardSpeed = 0;
 
     public float remainingDistance;
 
@@ -302,7 +302,7 @@ public class EnemyBase : EntityBase {
         animator.speed = scale;
         // The Forward parameter is damped over 0.1 s of scaled time, so it freezes with the
         // animator in overdrive.
-        animator.SetFloat("Forward", targetDistance, 0.1f, TimeManager.RealTime * scale);
+        animator.SetFloat("Forward", forwardSpeed, 0.1f, TimeManager.RealTime * scale);
 
         animatorSpeed = animator.speed;
 
@@ -335,11 +335,11 @@ public class EnemyBase : EntityBase {
         // does not slide.
         collider.material = zeroFriction;
         if (actualTargetDistance > movement.PursuitRange) {
-            targetDistance = 0;
+            forwardSpeed = 0;
         } else if (actualTargetDistance > movement.StoppingDistance) {
-            targetDistance = walkByDefault ? 1 : 2; //run
+            forwardSpeed = walkByDefault ? 1 : 2; //run
         } else { //stop
-            targetDistance = 0;
+            forwardSpeed = 0;
             collider.material = maxFriction;
         }
 
