@@ -221,12 +221,12 @@ public class EnemyBase : EntityBase {
     }
 
     IEnumerator Despawn() {
-        float i = 0;
-        while(i < 0.4f) {
-            i += Time.deltaTime;
+        float elapsed = 0;
+        while(elapsed < 0.4f) {
+            elapsed += Time.deltaTime;
             yield return null;
         }
-        Debug.Log("Time up - destroying! (" + i + ")");
+        Debug.Log("Time up - destroying! (" + elapsed + ")");
         Object.Destroy(gameObject);
     }
     
@@ -253,8 +253,8 @@ public class EnemyBase : EntityBase {
         return canAttack;
     }
     
-    public void CanDamage(int a) {
-        canAttack = a > 0;
+    public void CanDamage(int canDamage) {
+        canAttack = canDamage > 0;
     }
 
     public virtual void FixedUpdateEnemy(bool fullUpdate = false) {
